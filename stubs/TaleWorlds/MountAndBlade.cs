@@ -67,8 +67,6 @@ namespace TaleWorlds.MountAndBlade
     {
         public enum MissionTeamAITypeEnum { NoTeamAI, FieldBattle, Siege }
 
-        private Agent _main;
-
         public static Mission Current { get; private set; }
         public Scene Scene { get; } = new Scene();
         public MissionTeamAITypeEnum MissionTeamAIType { get; private set; }
@@ -76,7 +74,7 @@ namespace TaleWorlds.MountAndBlade
         public List<MissionBehaviour> MissionBehaviours { get; } = new List<MissionBehaviour>();
         public List<Agent> Agents { get; } = new List<Agent>();
         public float CurrentTime { get; private set; }
-        internal Agent MainAgent => _main;
+        internal Agent MainAgent;
 
         public void AddMissionBehaviour(MissionBehaviour behaviour) => MissionBehaviours.Add(behaviour);
 
@@ -98,9 +96,9 @@ namespace TaleWorlds.MountAndBlade
             Current = new Mission {MissionTeamAIType = type};
             Current.Scene.TimeOfDay = hour;
             var hero = new BasicCharacterObject {StringId = "main_hero", Level = heroLevel};
-            Current._main = Current.SpawnAgent(
+            Current.MainAgent = Current.SpawnAgent(
                 new AgentBuildData(hero).InitialFrame(new MatrixFrame(Mat3.Identity, new Vec3())), false, 1);
-            Current._main.Controller = controller;
+            Current.MainAgent.Controller = controller;
             foreach (var module in MBSubModuleBase.Modules) module.OnMissionBehaviourInitialize(Current);
             return Current;
         }
@@ -124,7 +122,7 @@ namespace TaleWorlds.MountAndBlade
                 behaviour.OnEarlyAgentRemoved(agent, null, AgentState.Killed, new KillingBlow());
             agent.State = AgentState.Killed;
             agent.Formation = null;
-            if (agent == _main) _main = null;
+            if (agent == MainAgent) MainAgent = null;
         }
     }
 
