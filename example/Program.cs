@@ -19,9 +19,6 @@ mission.Tick(0.1f);
 var guards = mission.Agents.Where(a => a != hero).ToList();
 Console.WriteLine($"Hero under the player: {guards.Count} guards");
 
-void PrintStates(string when) =>
-    Console.WriteLine(when + ": " + string.Join(", ", guards.Select(g => $"{g.Character.StringId} {g.State}")));
-
 foreach (var g in guards)
     Console.WriteLine($"{g.Character.StringId}: health {g.Health}/{g.HealthLimit}, {g.State}, formation " +
                       $"{g.Formation?.Index}, {g.Position.Distance(hero.Position):0.00} from the hero, flames: " +
@@ -42,7 +39,7 @@ if (guards.Count > 0)
 }
 
 mission.Remove(hero);
-PrintStates("Hero removed");
+Console.WriteLine("Hero removed: " + string.Join(", ", guards.Select(g => $"{g.Character.StringId} {g.State}")));
 Console.WriteLine("Module log of the day:");
 foreach (var line in File.ReadAllLines($"{BasePath.Name}Modules/General_s_Body_Guard/Log/MW_{DateTime.Now:yyyy-MM-dd}.log"))
     Console.WriteLine("  " + line);

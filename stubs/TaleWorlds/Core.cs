@@ -2,6 +2,7 @@
 // the host's module loading fills the object manager.
 using System;
 using System.Collections.Generic;
+using TaleWorlds.Core;
 using TaleWorlds.Library;
 using TaleWorlds.ObjectSystem;
 
@@ -80,6 +81,6 @@ namespace TaleWorlds.ObjectSystem
 
         public T GetObject<T>(string id) where T : class => _objects.TryGetValue(id, out var o) ? o as T : null;
 
-        internal void Register(string id, object o) => _objects[id] = o;
+        internal void Register(BasicCharacterObject troop) => _objects[troop.StringId] = troop;
     }
 }

@@ -32,7 +32,7 @@ namespace TaleWorlds.MountAndBlade
             foreach (var xml in manifest.Descendants("XmlName"))
             foreach (var troop in XDocument.Load(dir + "ModuleData/" + (string) xml.Attribute("path") + ".xml")
                          .Descendants("NPCCharacter"))
-                Game.Current.ObjectManager.Register((string) troop.Attribute("id"), new BasicCharacterObject
+                Game.Current.ObjectManager.Register(new BasicCharacterObject
                 {
                     StringId = (string) troop.Attribute("id"), Level = (int) troop.Attribute("level"),
                     Weapon = new WeaponStatsData {WeaponLength = (int) troop.Element("Weapon").Attribute("length")}
