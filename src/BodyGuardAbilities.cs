@@ -17,6 +17,7 @@ namespace General_s_Body_Guard
         /// </summary>
         private static ConfigParam config;
         private static bool _MissionOk;
+        private static readonly Random Rnd = new Random();
         private bool _Night;
         private MissionTimer SurveyTimer;
         private bool CheckBG;
@@ -60,7 +61,7 @@ namespace General_s_Body_Guard
             // Weapon length divided by ten sets how many flame steps WeaponOnFire walks along the
             // blade.
             var num = (int) Math.Round(wpn.GetWeaponStatsData()[0].WeaponLength / 10f);
-            WeaponOnFire(agent, EquipmentIndex.Weapon1, Skl, num);
+            WeaponOnFire(agent, agent.GetWieldedItemIndex(Agent.HandIndex.MainHand), Skl, num);
         }
 
         #endregion
@@ -93,7 +94,7 @@ namespace General_s_Body_Guard
 
                 // Next(0, 5) returns 0 to 4, matching the five troop ids; only index 0 is the
                 // cavalry or torch bearer.
-                var pick = new Random().Next(0, 5);
+                var pick = Rnd.Next(0, 5);
                 // The first guard spawned is always index 0, so one banner or torch carrier is
                 // guaranteed.
                 if (BodyGardBanner)

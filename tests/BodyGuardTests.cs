@@ -123,7 +123,8 @@ public class BodyGuardTests
         Assert.Equal("BodyGuards_torch", guards[0].Character.StringId);
         // The torch is 100 long in ModuleData: flames at 0.6 to 0.9.
         Assert.Equal(new[] {0.6f, 0.7f, 0.8f, 0.9f}, flames.Select(c => (float) Math.Round(c.Component.Frame.origin.z, 2)));
-        Assert.All(flames, c => Assert.Equal("psys_game_burning_agent", c.Component.Name));
+        Assert.All(flames, c => Assert.Equal(("psys_game_burning_agent", Game.Current.HumanMonster.MainHandItemBoneIndex),
+            (c.Component.Name, c.Bone)));
         Assert.All(guards.Where(g => g.Character.StringId != "BodyGuards_torch"),
             g => Assert.Empty(g.AgentVisuals.GetSkeleton().Components));
     }

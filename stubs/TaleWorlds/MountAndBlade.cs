@@ -171,6 +171,7 @@ namespace TaleWorlds.MountAndBlade
     public class Agent
     {
         public enum ControllerType { AI, Player }
+        public enum HandIndex { MainHand }
 
         private float _health = 100;
         public MatrixFrame Frame;
@@ -214,6 +215,9 @@ namespace TaleWorlds.MountAndBlade
         public bool IsActive() => State == AgentState.Active;
 
         public void WieldInitialWeapons() => WieldedWeapon = new MissionWeapon(Character.Weapon);
+
+        // A stand-in troop carries its one weapon in the first slot.
+        public EquipmentIndex GetWieldedItemIndex(HandIndex hand) => EquipmentIndex.WeaponItemBeginSlot;
 
         public GameEntity GetWeaponEntityFromEquipmentSlot(EquipmentIndex slot) => new GameEntity();
 
