@@ -33,14 +33,14 @@ namespace General_s_Body_Guard
 
         #region Weapon_Lightning
 
-        private void WeaponOnFire(Agent agent, EquipmentIndex wpnIndex, Skeleton skl, int num)
+        private void WeaponOnFire(Agent agent, EquipmentIndex wpnIndex, Skeleton skl, int flameSteps)
         {
             var wpnEntity = agent.GetWeaponEntityFromEquipmentSlot(wpnIndex);
             if (skl != null)
             {
                 // Only lengths past six tenths get flames, one emitter per tenth; a length of 100
-                // gives num 10 and emitters at heights 0.6 to 0.9.
-                for (int j = 6; j < num; j++)
+                // gives 10 flame steps and emitters at heights 0.6 to 0.9.
+                for (int j = 6; j < flameSteps; j++)
                 {
                     var elevate = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0)).Elevate(j * 0.1f);
                     var psys = ParticleSystem.CreateParticleSystemAttachedToEntity(
@@ -60,15 +60,15 @@ namespace General_s_Body_Guard
             var Skl = agent.AgentVisuals.GetSkeleton();
             // Weapon length divided by ten sets how many flame steps WeaponOnFire walks along the
             // blade.
-            var num = (int) Math.Round(wpn.GetWeaponStatsData()[0].WeaponLength / 10f);
-            WeaponOnFire(agent, agent.GetWieldedItemIndex(Agent.HandIndex.MainHand), Skl, num);
+            var flameSteps = (int) Math.Round(wpn.GetWeaponStatsData()[0].WeaponLength / 10f);
+            WeaponOnFire(agent, agent.GetWieldedItemIndex(Agent.HandIndex.MainHand), Skl, flameSteps);
         }
 
         #endregion
 
         #region Body_Guard
 
-        private void SpawningGhost()
+        private void SpawningGuard()
         {
             try
             {
@@ -81,11 +81,11 @@ namespace General_s_Body_Guard
                     "BodyGuards_Hussard"
                 };
 
-                var DToD = Mission.Current.Scene.TimeOfDay;
+                var timeOfDay = Mission.Current.Scene.TimeOfDay;
 
                 // Hours above 4 and below 21 count as day; anything else, including exactly 4 or
                 // 21, is night.
-                if (DToD > 4 && DToD < 21)
+                if (timeOfDay > 4 && timeOfDay < 21)
                     _Night = false;
                 else
                     _Night = true;
@@ -207,13 +207,13 @@ namespace General_s_Body_Guard
         {
             // Squad size grows by one per three hero levels; a level 10 hero gets 10 / 3 + 2 = 5
             // guards.
-            var xmen = Agent.Main.Character.Level / 3 + 2;
-            for (var j = 0; j < xmen; j++) SpawningGhost();
+            var guardCount = Agent.Main.Character.Level / 3 + 2;
+            for (var j = 0; j < guardCount; j++) SpawningGuard();
 
             CheckBG = true;
             // The survey timer fires about every 7.3 seconds; CheckBG turns it on.
             SurveyTimer = new MissionTimer(7.3f);
-            Mission.Current.SpawnFormation(BodyguardFormation, xmen, true, !_Night, false);
+            Mission.Current.SpawnFormation(BodyguardFormation, guardCount, true, !_Night, false);
             InformationManager.DisplayMessage(new InformationMessage(
                 $"Added {BodyGardsAll.Count} BodyGuards", Colors.Yellow));
         }
