@@ -42,7 +42,7 @@ namespace General_s_Body_Guard
                 // gives 10 flame steps and emitters at heights 0.6 to 0.9.
                 for (int j = 6; j < flameSteps; j++)
                 {
-                    var elevate = new MatrixFrame(Mat3.Identity, new Vec3(0, 0, 0)).Elevate(j * 0.1f);
+                    var elevate = new MatrixFrame(Mat3.Identity, Vec3.Zero).Elevate(j * 0.1f);
                     var psys = ParticleSystem.CreateParticleSystemAttachedToEntity(
                         "psys_game_burning_agent", wpnEntity, ref elevate);
                     if (wpnIndex == EquipmentIndex.WeaponItemBeginSlot)

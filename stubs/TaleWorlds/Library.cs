@@ -20,6 +20,8 @@ namespace TaleWorlds.Library
             this.z = z;
         }
 
+        public static Vec3 Zero => new Vec3(0, 0, 0);
+
         public static Vec3 operator +(Vec3 a, Vec3 b) => new Vec3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vec3 operator *(Vec3 a, float k) => new Vec3(a.x * k, a.y * k, a.z * k);
 
